@@ -55,7 +55,7 @@ namespace LANNOLIX.SceneManagement.Example
                 sceneLoad.UnloadSceneAsync(args[1], new PrintCommand("unload " + args[1])));
             Host.RunCoroutine(sceneLoad.UnloadSceneAsync(2, new PrintCommand("unload index 2")));
 
-            // The first scene is loaded, so the requested-load callback is told its name.
+            // The requested-load callback is told the name from the build settings.
             Host.RunCoroutine(sceneLoad.LoadSceneAsync(0, new PrintCommand("load index 0")));
 
             Scene first = SceneManager.GetSceneByBuildIndex(0);

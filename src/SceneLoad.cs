@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine.SceneManagement;
 using LANNOLIX.Commands;
 using UnityEngine;
@@ -153,15 +154,13 @@ namespace LANNOLIX.SceneManagement
         public IEnumerator LoadSceneAsync(int sceneIndex, ICommand onComplete)
         {
             // Identify the scene name.
-            string sceneName = SceneManager.GetSceneByBuildIndex(sceneIndex).name;
+            string sceneName = Path.GetFileNameWithoutExtension(SceneUtility.GetScenePathByBuildIndex(sceneIndex));
 
             // Notify implementations that SceneLoad is about to request a scene load.
             if (!String.IsNullOrEmpty(sceneName))
             {
-                // The name comes from the scene currently at that build index, and Unity only
-                // resolves a scene that is already loaded, so a scene not yet loaded gives no name
-                // and the callbacks are skipped. The name-based loads always notify, even for an
-                // empty name.
+                // An index with no scene in the build settings gives no name and the callbacks are
+                // skipped. The name-based loads always notify, even for an empty name.
                 DispatchOnRequestedSceneLoad(sceneName);
             }
 

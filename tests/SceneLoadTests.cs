@@ -98,16 +98,16 @@ namespace LANNOLIX.SceneManagement.Tests
         }
 
         [Fact]
-        public void LoadByIndexTellsTheNameOnlyOfALoadedScene()
+        public void LoadByIndexTellsTheNameBeforeTheLoadThenRunsCommand()
         {
-            Action<string> callback = _log.Add;
+            Action<string> callback = name => _log.Add(name + " loaded: " + IsLoaded(1));
             _sceneLoad.AddOnRequestedSceneLoad(callback);
             LogCommand done = new LogCommand(() => _log.Add("done, B loaded: " + IsLoaded(1)));
             Host.RunCoroutine(_sceneLoad.LoadSceneAsync(1, done));
             Host.RunCoroutine(_sceneLoad.LoadSceneAsync(1));
             _sceneLoad.RemoveOnRequestedSceneLoad(callback);
 
-            Assert.Equal(new[] { "done, B loaded: True", "B" }, _log);
+            Assert.Equal(new[] { "B loaded: False", "done, B loaded: True", "B loaded: True" }, _log);
             Assert.False(IsLoaded(0));
         }
 

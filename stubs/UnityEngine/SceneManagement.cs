@@ -24,6 +24,17 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
     }
 
+    public static class SceneUtility
+    {
+        /// <summary>
+        /// The path in the build settings of the scene at that build index, loaded or not.
+        /// </summary>
+        public static string GetScenePathByBuildIndex(int buildIndex)
+        {
+            return "Assets/" + Host.BuildScenes[buildIndex] + ".unity";
+        }
+    }
+
     public static class SceneManager
     {
         private static readonly List<Scene> _loadedScenes = new List<Scene>();
